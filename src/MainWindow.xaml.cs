@@ -726,6 +726,7 @@ namespace EEPROM_Write_Tool_For_M4
                 menuItem.Click += new RoutedEventHandler(this.CallReadPage);
                 ContextMenu contextMenu = new ContextMenu();
                 contextMenu.Items.Add(menuItem);
+                (sender as TreeViewItem).ContextMenu = contextMenu;
             }
 
         }

@@ -431,7 +431,7 @@ namespace EEPROM_Write_Tool_For_M4
         private void WriteEepromInfoBtn_Click(object sender, RoutedEventArgs e)
         {
             // The vendor read runs the helper before the other checks. Without a scan it returns
-            // null, so the vendor warning is reached before the interface warning.
+            // null, so the interface warning is tested before the vendor warning.
             if (ReadVendorIDFromDrive() == "AAAA")
             {
                 IsSolvevikFile = true;
@@ -446,10 +446,10 @@ namespace EEPROM_Write_Tool_For_M4
                 SendEcatCommand(EcatCommand.WriteEepromInfo, Selected_Slave, dialog.FileName);
             }
             else if (dialog.FileName == "") MessageBox.Show("Please select local .bin file first", "Warning");
-            else if (!IsSolvevikFile) MessageBox.Show("Only support Solvevik drive", "Warning");
+            else if (!IsEcatScan) MessageBox.Show("Please select network interface first", "Warning");
             else
             {
-                MessageBox.Show("Please select network interface first", "Warning");
+                MessageBox.Show("Only support Solvevik drive", "Warning");
             }
         }
 

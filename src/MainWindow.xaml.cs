@@ -46,10 +46,11 @@ namespace EEPROM_Write_Tool_For_M4
         private List<String> DeviceAddrLists = new List<String>();
 
         /// <summary>
-        /// One Process object is reused for every helper call, and the Exited handler closes it
-        /// after each run.
+        /// Each helper call gets a new Process object, and the Exited handler closes it after the
+        /// run.
         /// </summary>
         private Process process = new Process();
+        private Action<object, bool> ProcessExited;
         private ProcessStartInfo processStartInfo = new ProcessStartInfo(ExecutePath, Arguments);
         private StreamReader outputReader;
         private StreamReader errorReader;
@@ -174,6 +175,11 @@ namespace EEPROM_Write_Tool_For_M4
             processStartInfoTmp.RedirectStandardOutput = true;
             processStartInfoTmp.CreateNoWindow = true;
 
+            // The handler keeps this command's WriteCmd, as the next command may set it before
+            // this one's Exited is handled.
+            bool writeCmd = WriteCmd;
+            process = new Process();
+            process.Exited += (s, e) => ProcessExited(s, writeCmd);
             process.StartInfo = processStartInfoTmp;
             process.EnableRaisingEvents = true;
             IsProcessRunning = true;
@@ -192,17 +198,28 @@ namespace EEPROM_Write_Tool_For_M4
             InitializeComponent();
             EEPROM_Write_Tool_For_M4.Properties.Settings userSettings = new EEPROM_Write_Tool_For_M4.Properties.Settings();
             // Exited is raised off the UI thread, so control updates go through the Dispatcher.
-            // "Success" is shown only when WriteCmd was set for the finished command.
-            process.Exited += (s, e) =>
+            // Status is shown only when WriteCmd was set for the finished command: "Fail" when
+            // the helper exited with an error code, else "Success", unless another command of
+            // the same update (the alias write and its re-read) has failed.
+            ProcessExited = (s, writeCmd) =>
             {
                 IsProcessRunning = false;
+                int exitCode = ((Process)s).ExitCode;
                 this.Dispatcher.BeginInvoke(new Action(delegate {
                     MenuBar.IsEnabled = true;
                     NodeTreeView.IsEnabled = true;
-                    if (WriteCmd)
+                    if (writeCmd)
                     {
-                        WriteProgressBar.Value = 100;
-                        WriteStatusBlk.Text = "Success";
+                        if (exitCode != 0)
+                        {
+                            WriteProgressBar.Value = 0;
+                            WriteStatusBlk.Text = "Fail";
+                        }
+                        else if (WriteStatusBlk.Text != "Fail")
+                        {
+                            WriteProgressBar.Value = 100;
+                            WriteStatusBlk.Text = "Success";
+                        }
                         IsUpdateAlias = false;
                     }
                 }));

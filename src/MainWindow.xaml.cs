@@ -407,7 +407,7 @@ namespace EEPROM_Write_Tool_For_M4
                 }
                 EepromInfoGrid.DataContext = EepromData;
 
-                if (EepromData1.Count > 0)
+                if (EepromData1.Count > 0 && EepromData.Count > 8)
                 {
                     string info = "";
                     bool ifdifference = false;
@@ -694,9 +694,9 @@ namespace EEPROM_Write_Tool_For_M4
                     }
                     EepromInfoGrid2.DataContext = EepromData1;
 
-                    // The mismatch warning appears only once drive data has also been read; the
-                    // same check runs after a drive read when ESI data exists.
-                    if (EepromData.Count > 0)
+                    // The mismatch warning appears only once all nine rows of drive data have also
+                    // been read; the same check runs after a drive read when ESI data exists.
+                    if (EepromData.Count > 8)
                     {
                         string info = "";
                         bool ifdifference = false;
@@ -774,7 +774,7 @@ namespace EEPROM_Write_Tool_For_M4
                     }
                     EepromInfoGrid.DataContext = EepromData;
 
-                    if (EepromData1.Count > 0)
+                    if (EepromData1.Count > 0 && EepromData.Count > 8)
                     {
                         string info = "";
                         bool ifdifference = false;

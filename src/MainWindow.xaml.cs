@@ -16,10 +16,10 @@ namespace EEPROM_Write_Tool_For_M4
     public partial class MainWindow : Window
     {
         /// <summary>
-        /// With UseShellExecute false, a relative path resolves against the current working
-        /// directory, not the executable's folder.
+        /// Taken from the executable's folder, so the helper is found whatever the working
+        /// directory is.
         /// </summary>
-        static String ExecutePath = "./SYS/EEPROM.exe";
+        static String ExecutePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SYS", "EEPROM.exe");
         static String Arguments = "";
         /// <summary>
         /// Name is shown on the adapter's radio button; Address is passed as the helper's first

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using System.Windows;
 using EEPROM_Write_Tool_For_M4.Properties;
@@ -12,7 +13,7 @@ namespace EEPROM_Write_Tool_For_M4
     public partial class Window1
     {
         //載入安裝程式02091530
-        private static string InstallPath = "./SYS/WinPcap_4_1_2.exe";
+        private static string InstallPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SYS", "WinPcap_4_1_2.exe");
         private static string InstallArguments = "";
 
         // Create an instance of a Process object and specify its settings.

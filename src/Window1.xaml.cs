@@ -35,6 +35,8 @@ namespace EEPROM_Write_Tool_For_M4
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
             //wincap install process
+            // One install at a time: a second click would add another handler and restart it.
+            btnOK.IsEnabled = false;
             MainWindow main = new MainWindow();
 
             Installprocess.Exited += new EventHandler((s, er) =>

@@ -292,6 +292,8 @@ namespace EEPROM_Write_Tool_For_M4
             {
                 try
                 {
+                    // Cleared first, so a failed read leaves no alias of an earlier slave.
+                    ReadAliasText.Text = "";
                     StreamReader sr = SendEcatCommand(EcatCommand.ReadEepromInfo, Selected_Slave);
                     List<String> str = new List<String>();
                     while (sr.Peek() > 0)
@@ -539,6 +541,7 @@ namespace EEPROM_Write_Tool_For_M4
         {
             // Old slave items are cleared first so a rescan does not duplicate them.
             ParentSlave.Items.Clear();
+            IsEcatScan = false;
             StreamReader sr = SendEcatCommand(EcatCommand.DetectSlave, 1);
             String str = "";
             while (sr.Peek() > 0)
@@ -547,8 +550,8 @@ namespace EEPROM_Write_Tool_For_M4
             }
 
             // The whole output is parsed as the slave count. Int32.Parse rules allow surrounding
-            // whitespace such as a trailing newline. A count of 0 adds no items and leaves
-            // IsEcatScan as it was.
+            // whitespace such as a trailing newline. A count of 0, or no count, adds no items and
+            // leaves IsEcatScan false.
             if (str.Length != 0 && Char.IsNumber(str, 0))
             {
                 for (int i = 1; i <= Convert.ToInt32(str); i++)

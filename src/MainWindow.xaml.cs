@@ -49,7 +49,7 @@ namespace EEPROM_Write_Tool_For_M4
         /// Each helper call gets a new Process object, and the Exited handler closes it after the
         /// run.
         /// </summary>
-        private Process process = new Process();
+        private Process process;
         private Action<object, bool> ProcessExited;
         private ProcessStartInfo processStartInfo = new ProcessStartInfo(ExecutePath, Arguments);
         private StreamReader outputReader;

@@ -196,7 +196,6 @@ namespace EEPROM_Write_Tool_For_M4
         public MainWindow()
         {
             InitializeComponent();
-            EEPROM_Write_Tool_For_M4.Properties.Settings userSettings = new EEPROM_Write_Tool_For_M4.Properties.Settings();
             // Exited is raised off the UI thread, so control updates go through the Dispatcher.
             // Status is shown only when WriteCmd was set for the finished command: "Fail" when
             // the helper exited with an error code, else "Success", unless another command of
@@ -505,8 +504,7 @@ namespace EEPROM_Write_Tool_For_M4
                     // to the command line in decimal. Invalid or empty text throws and shows the
                     // warning below.
                     StreamReader sr = SendEcatCommand(EcatCommand.WriteConfigAlias, Selected_Slave, "", (int)Convert.ToUInt32(AliasText.Text, 16));
-                    DateTime theTime = DateTime.Now;
-                    string nowtime = theTime.ToString("yyyy-MM-dd HH:mm:ss");
+                    string nowtime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
                     while (sr.Peek() > 0)
                     {

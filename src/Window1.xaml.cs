@@ -23,10 +23,9 @@ namespace EEPROM_Write_Tool_For_M4
         public Window1()
         {
             InitializeComponent();
-            bool showHint_check = Settings.Default.HintOrNot;
             // HintOrNot is true when "Do not show this again" was checked, so the main window
             // opens at once.
-            if (showHint_check)
+            if (Settings.Default.HintOrNot)
             {                
                 OpenMainWin();
             }

@@ -266,7 +266,7 @@ namespace EEPROM_Write_Tool_For_M4
                 // 1..n; the "Master" item keeps the default 0, so selecting it gives 0 and clears
                 // the status text.
                 Selected_Slave = (int)selectitem.MinWidth;
-                if (Selected_Slave.ToString() == "0")
+                if (Selected_Slave == 0)
                 {
                     SelectInfo.Text = ("");
                 }

@@ -253,10 +253,10 @@ namespace EEPROM_Write_Tool_For_M4
             ReadEepromName[7] = "Revision Number";
             ReadEepromName[8] = "Serial Number";
             WriteProgressBar.Value = 0;
-            this.NodeTreeView.SelectedItemChanged += new RoutedPropertyChangedEventHandler<Object>(SelectSlaveHandl);
+            this.NodeTreeView.SelectedItemChanged += new RoutedPropertyChangedEventHandler<Object>(SelectSlaveHandler);
         }
 
-        private void SelectSlaveHandl(object sender, RoutedEventArgs e)
+        private void SelectSlaveHandler(object sender, RoutedEventArgs e)
         {
             // Before a successful scan, selection changes are ignored and Selected_Slave stays 0.
             if (IsEcatScan)

@@ -71,7 +71,7 @@ namespace EEPROM_Write_Tool_For_M4
         private OpenFileDialog Read_dialog = new OpenFileDialog();
         private TreeViewItem ParentSlave = new TreeViewItem();
 
-        private ReadEepromInfo ReadEepromList;
+        private ReadEepromInfo ReadEepromItem;
         public class ReadEepromInfo
         {
             public String Name { get; set; }
@@ -401,10 +401,10 @@ namespace EEPROM_Write_Tool_For_M4
                 EepromData.Clear();
                 while (sr.Peek() > 0)
                 {
-                    ReadEepromList = new ReadEepromInfo();
-                    ReadEepromList.Name = sr.ReadLine();
-                    ReadEepromList.Value = sr.ReadLine();
-                    EepromData.Add(ReadEepromList);
+                    ReadEepromItem = new ReadEepromInfo();
+                    ReadEepromItem.Name = sr.ReadLine();
+                    ReadEepromItem.Value = sr.ReadLine();
+                    EepromData.Add(ReadEepromItem);
                 }
                 EepromInfoGrid.DataContext = EepromData;
 
@@ -688,10 +688,10 @@ namespace EEPROM_Write_Tool_For_M4
                     EepromData1.Clear();
                     for (int i = 0; i < ReadEepromName.Length; i++)
                     {
-                        ReadEepromList = new ReadEepromInfo();
-                        ReadEepromList.Name = ReadEepromName[i];
-                        ReadEepromList.Value = ReadEepromValue[i];
-                        EepromData1.Add(ReadEepromList);
+                        ReadEepromItem = new ReadEepromInfo();
+                        ReadEepromItem.Name = ReadEepromName[i];
+                        ReadEepromItem.Value = ReadEepromValue[i];
+                        EepromData1.Add(ReadEepromItem);
                     }
                     EepromInfoGrid2.DataContext = EepromData1;
 
@@ -768,10 +768,10 @@ namespace EEPROM_Write_Tool_For_M4
                     EepromData.Clear();
                     while (sr.Peek() > 0)
                     {
-                        ReadEepromList = new ReadEepromInfo();
-                        ReadEepromList.Name = sr.ReadLine();
-                        ReadEepromList.Value = sr.ReadLine();
-                        EepromData.Add(ReadEepromList);
+                        ReadEepromItem = new ReadEepromInfo();
+                        ReadEepromItem.Name = sr.ReadLine();
+                        ReadEepromItem.Value = sr.ReadLine();
+                        EepromData.Add(ReadEepromItem);
                     }
                     EepromInfoGrid.DataContext = EepromData;
 

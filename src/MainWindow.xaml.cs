@@ -66,7 +66,7 @@ namespace EEPROM_Write_Tool_For_M4
         private TreeViewItem Child;
         private List<ReadEepromInfo> ReadEepromInfoList = new List<ReadEepromInfo>();
         private ObservableCollection<ReadEepromInfo> EepromData = new ObservableCollection<ReadEepromInfo>();
-        private ObservableCollection<ReadEepromInfo> EepromData1 = new ObservableCollection<ReadEepromInfo>();
+        private ObservableCollection<ReadEepromInfo> EsiData = new ObservableCollection<ReadEepromInfo>();
         private OpenFileDialog dialog = new OpenFileDialog();
         private OpenFileDialog Read_dialog = new OpenFileDialog();
         private TreeViewItem ParentSlave = new TreeViewItem();
@@ -408,7 +408,7 @@ namespace EEPROM_Write_Tool_For_M4
                 }
                 EepromInfoGrid.DataContext = EepromData;
 
-                if (EepromData1.Count > 0 && EepromData.Count > 8)
+                if (EsiData.Count > 0 && EepromData.Count > 8)
                 {
                     string info = "";
                     bool ifdifference = false;
@@ -567,7 +567,7 @@ namespace EEPROM_Write_Tool_For_M4
         private void ClrEepromInfoBtn_Click(object sender, RoutedEventArgs e)
         {
             EepromData.Clear();
-            EepromData1.Clear();
+            EsiData.Clear();
             EepromInfoGrid.DataContext = "";
             EepromInfoGrid2.DataContext = "";
         }
@@ -685,15 +685,15 @@ namespace EEPROM_Write_Tool_For_M4
                     // catch, so an ESI file must contain at least one Type.
                     str1 = nodeList[0].InnerText;
 
-                    EepromData1.Clear();
+                    EsiData.Clear();
                     for (int i = 0; i < ReadEepromName.Length; i++)
                     {
                         ReadEepromItem = new ReadEepromInfo();
                         ReadEepromItem.Name = ReadEepromName[i];
                         ReadEepromItem.Value = ReadEepromValue[i];
-                        EepromData1.Add(ReadEepromItem);
+                        EsiData.Add(ReadEepromItem);
                     }
-                    EepromInfoGrid2.DataContext = EepromData1;
+                    EepromInfoGrid2.DataContext = EsiData;
 
                     // The mismatch warning appears only once all nine rows of drive data have also
                     // been read; the same check runs after a drive read when ESI data exists.
@@ -775,7 +775,7 @@ namespace EEPROM_Write_Tool_For_M4
                     }
                     EepromInfoGrid.DataContext = EepromData;
 
-                    if (EepromData1.Count > 0 && EepromData.Count > 8)
+                    if (EsiData.Count > 0 && EepromData.Count > 8)
                     {
                         string info = "";
                         bool ifdifference = false;

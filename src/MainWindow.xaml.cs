@@ -49,7 +49,6 @@ namespace EEPROM_Write_Tool_For_M4
         /// Each helper call gets a new Process object, and the Exited handler closes it after the
         /// run.
         /// </summary>
-        private Process process;
         private Action<object, bool> ProcessExited;
         private ProcessStartInfo processStartInfo = new ProcessStartInfo(ExecutePath, Arguments);
         private StreamReader outputReader;
@@ -178,7 +177,7 @@ namespace EEPROM_Write_Tool_For_M4
             // The handler keeps this command's WriteCmd, as the next command may set it before
             // this one's Exited is handled.
             bool writeCmd = WriteCmd;
-            process = new Process();
+            Process process = new Process();
             process.Exited += (s, e) => ProcessExited(s, writeCmd);
             process.StartInfo = processStartInfoTmp;
             process.EnableRaisingEvents = true;
